@@ -126,7 +126,7 @@ namespace Pdfcore.Src.Convert
             CheckAbort();
             
             // 获取PDF配置文件。
-            string self_path = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName;
+            string self_path = System.Reflection.Assembly.GetExecutingAssembly().Location;
             string maindir = System.IO.Path.GetDirectoryName(self_path);
             string inipath = System.IO.Path.Combine(maindir, @"cfgdata\cvtcore.ini");
             DriverSubmit.IniFile ini = new DriverSubmit.IniFile(inipath);

@@ -107,7 +107,7 @@ namespace Pdfcore.Src.License
 
         protected string CalcLicensePath()
         {
-            string self_path = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName;
+            string self_path = System.Reflection.Assembly.GetExecutingAssembly().Location;
             string maindir = System.IO.Path.GetDirectoryName(self_path);
             string license_path = System.IO.Path.Combine(maindir, "AppCer.config");
             return license_path;

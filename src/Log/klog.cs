@@ -23,7 +23,7 @@ namespace Pdfcore.Src.Log
 
         protected static string GetLogPathByTaskID()
         {
-            string self_path = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName;
+            string self_path = System.Reflection.Assembly.GetExecutingAssembly().Location;
             string maindir = System.IO.Path.GetDirectoryName(self_path);
             // Example: task 7 logs to cvtcore_7.log in the executable's directory.
             string logpath = Path.Combine(maindir, "cvtcore_" + m_nTaskID + ".log");
@@ -32,7 +32,7 @@ namespace Pdfcore.Src.Log
 
         protected static string GetLogPath()
         {
-            string self_path = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName;
+            string self_path = System.Reflection.Assembly.GetExecutingAssembly().Location;
             string maindir = System.IO.Path.GetDirectoryName(self_path);
             string logpath = Path.Combine(maindir, "cvtcore.log");
             return logpath;

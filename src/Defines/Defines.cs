@@ -1,0 +1,14 @@
+using Newtonsoft.Json.Linq;
+using Pdfcore.Src.Protocol;
+
+namespace Pdfcore.Src.Defines
+{
+    interface IApp
+    {
+    }
+
+    interface IWork
+    {
+        void Process(int nTaskId, KCommandType cmd, JObject json);
+    }
+}
