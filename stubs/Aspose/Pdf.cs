@@ -96,6 +96,7 @@ namespace Aspose.Pdf
 
         public void Encrypt(string strUserPassword, string strOwnerPassword, Permissions permissions, CryptoAlgorithm algorithm)
         {
+            m_strPassword = strUserPassword;
             m_doc.SecurityHandler.SetEncryption(PdfDefaultEncryption.V4UsingAES);
             PdfSecuritySettings settings = m_doc.SecuritySettings;
             settings.UserPassword = strUserPassword;
@@ -224,11 +225,16 @@ namespace Aspose.Pdf
             }
         }
 
+        /// <summary>
+        /// PDFsharp saves a document only once, so it is opened again from what was saved.
+        /// </summary>
         internal byte[] GetBytes()
         {
             MemoryStream ms = new MemoryStream();
             m_doc.Save(ms, false);
-            return ms.ToArray();
+            byte[] data = ms.ToArray();
+            m_doc = PdfReader.Open(new MemoryStream(data), m_strPassword, PdfDocumentOpenMode.Modify);
+            return data;
         }
 
         /// <summary>
