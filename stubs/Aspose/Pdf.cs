@@ -85,8 +85,9 @@ namespace Aspose.Pdf
         public Document(string strPath, string strPassword)
         {
             m_strPassword = strPassword ?? "";
-            m_doc = PdfReader.Open(new MemoryStream(File.ReadAllBytes(strPath)), m_strPassword, PdfDocumentOpenMode.Modify);
-            IsEncrypted = m_doc.SecuritySettings.IsEncrypted;
+            byte[] data = File.ReadAllBytes(strPath);
+            m_doc = PdfReader.Open(new MemoryStream(data), m_strPassword, PdfDocumentOpenMode.Modify);
+            IsEncrypted = Facades.PdfFileInfo.HasEncrypt(data);
             Pages = new PageCollection(this);
         }
 
@@ -715,8 +716,13 @@ namespace Aspose.Pdf.Facades
     {
         public PdfFileInfo(string strPath)
         {
-            string strText = System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(strPath));
-            IsEncrypted = System.Text.RegularExpressions.Regex.IsMatch(strText, @"/Encrypt\s*\d+\s+\d+\s+R");
+            IsEncrypted = HasEncrypt(File.ReadAllBytes(strPath));
+        }
+
+        internal static bool HasEncrypt(byte[] data)
+        {
+            string strText = System.Text.Encoding.ASCII.GetString(data);
+            return System.Text.RegularExpressions.Regex.IsMatch(strText, @"/Encrypt\s*\d+\s+\d+\s+R");
         }
 
         public bool IsEncrypted { get; private set; }
