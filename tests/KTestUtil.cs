@@ -179,3 +179,96 @@ namespace Pdfcore.Tests
         }
     }
 }
+
+namespace Pdfcore.Tests
+{
+    using DocumentFormat.OpenXml.Packaging;
+
+    static class KOfficeFiles
+    {
+        /// <summary>
+        /// A docx of one page a text, the pages ended by page breaks: odd pages by a break in a
+        /// paragraph of its own, even pages by a break at the end of the text's run. The picture
+        /// opens the second page.
+        /// </summary>
+        public static string MakeDocx(string strPath, string strImage, params string[] pages)
+        {
+            using (var doc = DocumentFormat.OpenXml.Packaging.WordprocessingDocument.Create(strPath, DocumentFormat.OpenXml.WordprocessingDocumentType.Document))
+            {
+                var main = doc.AddMainDocumentPart();
+                string strId = null;
+                if (strImage != null)
+                {
+                    var image = main.AddImagePart(DocumentFormat.OpenXml.Packaging.ImagePartType.Png);
+                    using (var fs = File.OpenRead(strImage))
+                        image.FeedData(fs);
+                    strId = main.GetIdOfPart(image);
+                }
+                var body = new StringBuilder();
+                for (int i = 0; i < pages.Length; i++)
+                {
+                    string strBreak = "<w:br w:type=\"page\"/>";
+                    bool bLast = i == pages.Length - 1;
+                    if (i == 1 && strId != null)
+                        body.Append("<w:p><w:r><w:drawing><wp:inline><wp:extent cx=\"952500\" cy=\"952500\"/><wp:docPr id=\"1\" name=\"p\"/><a:graphic><a:graphicData uri=\"http://schemas.openxmlformats.org/drawingml/2006/picture\"><pic:pic><pic:nvPicPr><pic:cNvPr id=\"1\" name=\"p\"/><pic:cNvPicPr/></pic:nvPicPr><pic:blipFill><a:blip r:embed=\"" + strId + "\"/><a:stretch><a:fillRect/></a:stretch></pic:blipFill><pic:spPr><a:xfrm><a:off x=\"0\" y=\"0\"/><a:ext cx=\"952500\" cy=\"952500\"/></a:xfrm><a:prstGeom prst=\"rect\"/></pic:spPr></pic:pic></a:graphicData></a:graphic></wp:inline></w:drawing></w:r></w:p>");
+                    if (i % 2 == 1 && !bLast)
+                        body.Append("<w:p><w:r><w:t>" + pages[i] + "</w:t>" + strBreak + "</w:r></w:p>");
+                    else
+                        body.Append("<w:p><w:r><w:t>" + pages[i] + "</w:t></w:r></w:p>");
+                    if (i % 2 == 0 && !bLast)
+                        body.Append("<w:p><w:r>" + strBreak + "</w:r></w:p>");
+                }
+                string strXml = "<w:document xmlns:w=\"http://schemas.openxmlformats.org/wordprocessingml/2006/main\" xmlns:r=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships\" xmlns:wp=\"http://schemas.openxmlformats.org/drawingml/2006/wordprocessingDrawing\" xmlns:a=\"http://schemas.openxmlformats.org/drawingml/2006/main\" xmlns:pic=\"http://schemas.openxmlformats.org/drawingml/2006/picture\"><w:body>"
+                    + body + "<w:sectPr/></w:body></w:document>";
+                using (var stream = main.GetStream(FileMode.Create))
+                {
+                    byte[] data = Encoding.UTF8.GetBytes(strXml);
+                    stream.Write(data, 0, data.Length);
+                }
+            }
+            return strPath;
+        }
+
+        /// <summary>
+        /// The body's paragraph texts, with "\f" for a page break.
+        /// </summary>
+        public static string[] DocxParagraphs(string strPath)
+        {
+            using (var doc = DocumentFormat.OpenXml.Packaging.WordprocessingDocument.Open(strPath, false))
+            {
+                return doc.MainDocumentPart.Document.Body.Elements<DocumentFormat.OpenXml.Wordprocessing.Paragraph>()
+                    .Select(p => string.Concat(p.Descendants().Select(e => e is DocumentFormat.OpenXml.Wordprocessing.Text ? e.InnerText : e is DocumentFormat.OpenXml.Wordprocessing.Break ? "\f" : "")))
+                    .ToArray();
+            }
+        }
+
+        /// <summary>
+        /// Converts a file with LibreOffice into the folder and returns the new file's path.
+        /// </summary>
+        public static string Soffice(string strPath, string strType, string strDir)
+        {
+            var info = new ProcessStartInfo("soffice", "--headless --convert-to \"" + strType + "\" --outdir \"" + strDir + "\" \"" + strPath + "\"");
+            info.UseShellExecute = false;
+            info.RedirectStandardOutput = true;
+            using (var process = Process.Start(info))
+            {
+                process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+            }
+            return Path.Combine(strDir, Path.GetFileNameWithoutExtension(strPath) + "." + strType.Split(':')[0]);
+        }
+
+        /// <summary>
+        /// An OLE compound file laid out as an encrypted Office file is.
+        /// </summary>
+        public static string MakeEncrypted(string strPath)
+        {
+            var fs = new NPOI.POIFS.FileSystem.POIFSFileSystem();
+            fs.CreateDocument(new MemoryStream(new byte[64]), "EncryptionInfo");
+            fs.CreateDocument(new MemoryStream(new byte[64]), "EncryptedPackage");
+            using (var stream = File.Create(strPath))
+                fs.WriteFileSystem(stream);
+            return strPath;
+        }
+    }
+}
