@@ -245,9 +245,9 @@ namespace Pdfcore.Tests
         /// <summary>
         /// Converts a file with LibreOffice into the folder and returns the new file's path.
         /// </summary>
-        public static string Soffice(string strPath, string strType, string strDir)
+        public static string Soffice(string strPath, string strType, string strDir, string strInFilter = "")
         {
-            var info = new ProcessStartInfo("soffice", "--headless --convert-to \"" + strType + "\" --outdir \"" + strDir + "\" \"" + strPath + "\"");
+            var info = new ProcessStartInfo("soffice", "--headless " + strInFilter + " --convert-to \"" + strType + "\" --outdir \"" + strDir + "\" \"" + strPath + "\"");
             info.UseShellExecute = false;
             info.RedirectStandardOutput = true;
             using (var process = Process.Start(info))
