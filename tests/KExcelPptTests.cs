@@ -14,15 +14,7 @@ namespace Pdfcore.Tests
 
         private string Jpeg()
         {
-            string strJpg = Path.Combine(m_strDir, "pic.jpg");
-            using (var img = System.Drawing.Image.FromFile(KTestUtil.MakeImage(Path.Combine(m_strDir, "pic.png"), 400, 300, ImageFormat.Png)))
-            {
-                var codec = ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == ImageFormat.Jpeg.Guid);
-                var p = new EncoderParameters(1);
-                p.Param[0] = new EncoderParameter(Encoder.Quality, 100L);
-                img.Save(strJpg, codec, p);
-            }
-            return strJpg;
+            return KTestUtil.MakeJpeg(Path.Combine(m_strDir, "pic.jpg"), 400, 300);
         }
 
         /// <summary>

@@ -105,14 +105,7 @@ namespace Pdfcore.Tests
         [Fact]
         public void CompressShrinksLargeJpegAndKeepsText()
         {
-            string strJpg = Path.Combine(m_strDir, "big.jpg");
-            using (var img = System.Drawing.Image.FromFile(KTestUtil.MakeImage(Path.Combine(m_strDir, "big.png"), 1600, 1200, ImageFormat.Png)))
-            {
-                var codec = ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == ImageFormat.Jpeg.Guid);
-                var p = new EncoderParameters(1);
-                p.Param[0] = new EncoderParameter(Encoder.Quality, 100L);
-                img.Save(strJpg, codec, p);
-            }
+            string strJpg = KTestUtil.MakeJpeg(Path.Combine(m_strDir, "big.jpg"), 1600, 1200);
             string strPdf = KTestUtil.MakePdf(Path.Combine(m_strDir, "src.pdf"), null, new[] { "first", "second" }, new[] { strJpg, null });
             foreach (int nType in new[] { 1, 2, 3 })
             {

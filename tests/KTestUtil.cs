@@ -170,6 +170,18 @@ namespace Pdfcore.Tests
             return strPath;
         }
 
+        public static string MakeJpeg(string strPath, int nWidth, int nHeight)
+        {
+            using (var img = System.Drawing.Image.FromFile(MakeImage(strPath + ".png", nWidth, nHeight, System.Drawing.Imaging.ImageFormat.Png)))
+            {
+                var codec = System.Drawing.Imaging.ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == System.Drawing.Imaging.ImageFormat.Jpeg.Guid);
+                var p = new System.Drawing.Imaging.EncoderParameters(1);
+                p.Param[0] = new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, 100L);
+                img.Save(strPath, codec, p);
+            }
+            return strPath;
+        }
+
         public static string[] PdfTexts(string strPath, string strPassword = "")
         {
             using (UglyToad.PdfPig.PdfDocument doc = UglyToad.PdfPig.PdfDocument.Open(strPath, new UglyToad.PdfPig.ParsingOptions { Password = strPassword }))

@@ -67,13 +67,13 @@ namespace Pdfcore.Tests
             KTestUtil.Run(new { cmd = "pdf_add_watermark", source_path = strPdf, target_path = strTarget, pages = new[] { 1 }, watermark_type = 0, image_watermark_path = strPng, is_orgin_size = 1, opacity = 1.0 }).AssertOk();
             using (var doc = PdfDocument.Open(strTarget))
             {
-                Assert.Equal(120, doc.GetPage(1).GetImages().Single().Bounds.Width, 1);
+                Assert.Equal(120, doc.GetPage(1).GetImages().Single().BoundingBox.Width, 1);
             }
 
             KTestUtil.Run(new { cmd = "pdf_add_watermark", source_path = strPdf, target_path = strTarget, pages = new[] { 1 }, watermark_type = 0, image_watermark_path = strPng, size_scale = 50, opacity = 0.5 }).AssertOk();
             using (var doc = PdfDocument.Open(strTarget))
             {
-                var bounds = doc.GetPage(1).GetImages().Single().Bounds;
+                var bounds = doc.GetPage(1).GetImages().Single().BoundingBox;
                 // Half the A4 page's width, at the picture's aspect ratio.
                 Assert.Equal(297.5, bounds.Width, 1);
                 Assert.Equal(148.75, bounds.Height, 1);

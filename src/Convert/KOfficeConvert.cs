@@ -1,6 +1,7 @@
 using Newtonsoft.Json.Linq;
 using Pdfcore.Src.Protocol;
 using Pdfcore.Src.Protocol.Convert;
+using System.Collections.Generic;
 using System.IO;
 using System.Text;
 
@@ -11,6 +12,15 @@ namespace Pdfcore.Src.Convert
     /// </summary>
     internal class KOfficeConvert : KConvertWorkBase
     {
+        private static Dictionary<KCommandType, Aspose.Pdf.SaveFormat> m_pdfFormats = new Dictionary<KCommandType, Aspose.Pdf.SaveFormat>
+        {
+            { KCommandType.pdf_to_doc, Aspose.Pdf.SaveFormat.Doc },
+            { KCommandType.pdf_to_docx, Aspose.Pdf.SaveFormat.DocX },
+            { KCommandType.pdf_to_pptx, Aspose.Pdf.SaveFormat.Pptx },
+            { KCommandType.pdf_to_xls, Aspose.Pdf.SaveFormat.Excel },
+            { KCommandType.pdf_to_xlsx, Aspose.Pdf.SaveFormat.Xlsx },
+        };
+
         public KOfficeConvert(IDispatcher dispatcher) : base(dispatcher)
         {
         }
@@ -36,19 +46,11 @@ namespace Pdfcore.Src.Convert
             switch (input.cmd)
             {
                 case KCommandType.pdf_to_doc:
-                    new Aspose.Pdf.Document(input.source_path, input.password).Save(input.target_path, Aspose.Pdf.SaveFormat.Doc);
-                    break;
                 case KCommandType.pdf_to_docx:
-                    new Aspose.Pdf.Document(input.source_path, input.password).Save(input.target_path, Aspose.Pdf.SaveFormat.DocX);
-                    break;
                 case KCommandType.pdf_to_pptx:
-                    new Aspose.Pdf.Document(input.source_path, input.password).Save(input.target_path, Aspose.Pdf.SaveFormat.Pptx);
-                    break;
                 case KCommandType.pdf_to_xls:
-                    new Aspose.Pdf.Document(input.source_path, input.password).Save(input.target_path, Aspose.Pdf.SaveFormat.Excel);
-                    break;
                 case KCommandType.pdf_to_xlsx:
-                    new Aspose.Pdf.Document(input.source_path, input.password).Save(input.target_path, Aspose.Pdf.SaveFormat.Xlsx);
+                    new Aspose.Pdf.Document(input.source_path, input.password).Save(input.target_path, m_pdfFormats[input.cmd]);
                     break;
                 case KCommandType.pdf_to_txt:
                     SavePdfText(input);

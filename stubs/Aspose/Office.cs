@@ -68,6 +68,16 @@ namespace Aspose
             return strTarget;
         }
 
+        internal static byte[] ReadPart(DocumentFormat.OpenXml.Packaging.OpenXmlPart part)
+        {
+            using (Stream stream = part.GetStream())
+            {
+                MemoryStream ms = new MemoryStream();
+                stream.CopyTo(ms);
+                return ms.ToArray();
+            }
+        }
+
         internal static byte[] EncodeJpeg(Image img, long nQuality)
         {
             ImageCodecInfo codec = ImageCodecInfo.GetImageEncoders().First(c => c.FormatID == ImageFormat.Jpeg.Guid);

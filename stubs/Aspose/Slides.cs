@@ -72,15 +72,7 @@ namespace Aspose.Slides
 
         public byte[] BinaryData
         {
-            get
-            {
-                using (Stream stream = m_part.GetStream())
-                {
-                    MemoryStream ms = new MemoryStream();
-                    stream.CopyTo(ms);
-                    return ms.ToArray();
-                }
-            }
+            get { return Office.ReadPart(m_part); }
         }
 
         public Image SystemImage

@@ -248,15 +248,7 @@ namespace Aspose.Words
 
         public byte[] ImageBytes
         {
-            get
-            {
-                using (Stream stream = m_part.GetStream())
-                {
-                    MemoryStream ms = new MemoryStream();
-                    stream.CopyTo(ms);
-                    return ms.ToArray();
-                }
-            }
+            get { return Office.ReadPart(m_part); }
             set
             {
                 m_part.FeedData(new MemoryStream(value));
