@@ -34,7 +34,6 @@ namespace Aspose.Pdf
 
     public enum SaveFormat
     {
-        Pdf,
         Doc,
         DocX,
         Pptx,
@@ -125,9 +124,6 @@ namespace Aspose.Pdf
         {
             switch (format)
             {
-                case SaveFormat.Pdf:
-                    Save(strPath);
-                    break;
                 case SaveFormat.Excel:
                 case SaveFormat.Xlsx:
                     SaveAsWorkbook(strPath, format == SaveFormat.Xlsx);
@@ -669,14 +665,10 @@ namespace Aspose.Pdf.Optimization
     public enum ImageEncoding
     {
         Unchanged,
-        Jpeg,
-        Flate,
     }
 
     public enum ImageCompressionVersion
     {
-        Standard,
-        Fast,
         Mixed,
     }
 

@@ -218,9 +218,3 @@ extern "C" int MarioRelease(char16_t **pstr)
     *pstr = nullptr;
     return 0;
 }
-
-extern "C" int MarioAlloc(char16_t **newstr, const char16_t *instr)
-{
-    *newstr = Alloc(instr);
-    return 0;
-}
