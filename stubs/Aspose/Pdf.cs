@@ -70,6 +70,7 @@ namespace Aspose.Pdf
         internal PdfDocument m_doc;
         internal string m_strPassword;
         private PdfDocument m_importDoc;
+        private Pig.PdfDocument m_pigDoc;
 
         public Document()
         {
@@ -97,6 +98,7 @@ namespace Aspose.Pdf
         public void Encrypt(string strUserPassword, string strOwnerPassword, Permissions permissions, CryptoAlgorithm algorithm)
         {
             m_strPassword = strUserPassword;
+            Changed();
             m_doc.SecurityHandler.SetEncryption(PdfDefaultEncryption.V4UsingAES);
             PdfSecuritySettings settings = m_doc.SecuritySettings;
             settings.UserPassword = strUserPassword;
@@ -112,6 +114,7 @@ namespace Aspose.Pdf
 
         public void Decrypt()
         {
+            Changed();
             m_doc.SecurityHandler.SetEncryption(PdfDefaultEncryption.None);
         }
 
@@ -162,6 +165,7 @@ namespace Aspose.Pdf
 
         public void OptimizeResources(OptimizationOptions options)
         {
+            Changed();
             m_doc.Options.CompressContentStreams = true;
             m_doc.Options.NoCompression = false;
             ImageCompressionOptions image = options.ImageCompressionOptions;
@@ -247,9 +251,25 @@ namespace Aspose.Pdf
             return m_importDoc;
         }
 
+        /// <summary>
+        /// Read once for all the pages, until the document changes.
+        /// </summary>
         internal Pig.PdfDocument OpenPig()
         {
-            return Pig.PdfDocument.Open(GetBytes(), new Pig.ParsingOptions { Password = m_strPassword ?? "" });
+            if (m_pigDoc == null)
+            {
+                m_pigDoc = Pig.PdfDocument.Open(GetBytes(), new Pig.ParsingOptions { Password = m_strPassword ?? "" });
+            }
+            return m_pigDoc;
+        }
+
+        /// <summary>
+        /// Forgets the copies read from the document's earlier state.
+        /// </summary>
+        internal void Changed()
+        {
+            m_importDoc = null;
+            m_pigDoc = null;
         }
     }
 
@@ -284,6 +304,7 @@ namespace Aspose.Pdf
 
         public void Add(Page page)
         {
+            m_owner.Changed();
             m_owner.m_doc.AddPage(page.m_owner.GetImportDocument().Pages[page.m_nIndex - 1]);
         }
 
@@ -297,6 +318,7 @@ namespace Aspose.Pdf
 
         public void Delete(int nIndex)
         {
+            m_owner.Changed();
             m_owner.m_doc.Pages.RemoveAt(this[nIndex].m_nIndex - 1);
         }
 
@@ -362,12 +384,9 @@ namespace Aspose.Pdf
             get
             {
                 XImageCollection images = new XImageCollection();
-                using (Pig.PdfDocument pig = m_owner.OpenPig())
+                foreach (Pig.Content.IPdfImage image in m_owner.OpenPig().GetPage(m_nIndex).GetImages())
                 {
-                    foreach (Pig.Content.IPdfImage image in pig.GetPage(m_nIndex).GetImages())
-                    {
-                        images.Add(new XImage(image));
-                    }
+                    images.Add(new XImage(image));
                 }
                 return new Resources { Images = images };
             }
@@ -380,14 +399,12 @@ namespace Aspose.Pdf
 
         internal string GetText()
         {
-            using (Pig.PdfDocument pig = m_owner.OpenPig())
-            {
-                return Pig.DocumentLayoutAnalysis.TextExtractor.ContentOrderTextExtractor.GetText(pig.GetPage(m_nIndex));
-            }
+            return Pig.DocumentLayoutAnalysis.TextExtractor.ContentOrderTextExtractor.GetText(m_owner.OpenPig().GetPage(m_nIndex));
         }
 
         public void AddStamp(Stamp stamp)
         {
+            m_owner.Changed();
             XGraphicsPdfPageOptions options = stamp.Background ? XGraphicsPdfPageOptions.Prepend : XGraphicsPdfPageOptions.Append;
             using (XGraphics gfx = XGraphics.FromPdfPage(PdfPage, options))
             {
