@@ -99,15 +99,16 @@ namespace Pdfcore.Tests
                 Assert.Contains(strText.Replace(" ", ""), string.Concat(KTestUtil.PdfTexts(strPdf)).Replace(" ", ""));
             }
 
-            string strSourcePdf = KTestUtil.MakePdf(Path.Combine(m_strDir, "src.pdf"), null, "Hello from PDF", "Second page");
-            string strWord = Path.Combine(m_strDir, "fromPdf.docx");
-            KTestUtil.Run(new { cmd = "pdf_to_docx", source_path = strSourcePdf, target_path = strWord }).AssertOk();
-            using (var doc = DocumentFormat.OpenXml.Packaging.WordprocessingDocument.Open(strWord, false))
-                Assert.Contains("Hello from PDF", doc.MainDocumentPart.Document.Body.InnerText);
-            string strWordDoc = Path.Combine(m_strDir, "fromPdf.doc");
-            KTestUtil.Run(new { cmd = "pdf_to_doc", source_path = strSourcePdf, target_path = strWordDoc }).AssertOk();
-            using (var doc = DocumentFormat.OpenXml.Packaging.WordprocessingDocument.Open(KOfficeFiles.Soffice(strWordDoc, "docx", KTestUtil.NewDir()), false))
-                Assert.Contains("Second page", doc.MainDocumentPart.Document.Body.InnerText);
+            var texts = new[] { "Hello from PDF", "Second page", "Third page" };
+            string strSourcePdf = KTestUtil.MakePdf(Path.Combine(m_strDir, "src.pdf"), null, texts);
+            foreach (string strExt in new[] { "docx", "doc" })
+            {
+                // Each PDF page is a Word page of its own, as LibreOffice lays the document out.
+                string strWord = Path.Combine(m_strDir, "fromPdf." + strExt);
+                KTestUtil.Run(new { cmd = "pdf_to_" + strExt, source_path = strSourcePdf, target_path = strWord }).AssertOk();
+                string[] pages = KTestUtil.PdfTexts(KOfficeFiles.Soffice(strWord, "pdf", KTestUtil.NewDir()));
+                Assert.Equal(texts.Select(t => t.Replace(" ", "")), pages.Select(t => t.Replace(" ", "")));
+            }
 
             string strTextOut = Path.Combine(m_strDir, "out.txt");
             KTestUtil.Run(new { cmd = "pdf_to_txt", source_path = strSourcePdf, target_path = strTextOut }).AssertOk();

@@ -1,18 +1,22 @@
 // Stand-in for Aspose.Pdf: the members that cvtcore calls, handing the work on to PDFsharp
 // (open, pages, encryption, stamps, save), PdfPig (text and images), poppler's pdftoppm
-// (rendering), LibreOffice (PDF to Word and PowerPoint) and NPOI (PDF to Excel).
+// (rendering), the Open XML SDK (PDF to Word; .doc through LibreOffice), LibreOffice (PDF to
+// PowerPoint) and NPOI (PDF to Excel).
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Aspose.Pdf.Optimization;
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Packaging;
 using PdfSharp.Drawing;
 using PdfSharp.Pdf.Advanced;
 using PdfSharp.Pdf.IO;
 using PdfSharp.Pdf.Security;
 using PdfSharp.Pdf;
 using Pig = UglyToad.PdfPig;
+using W = DocumentFormat.OpenXml.Wordprocessing;
 
 namespace Aspose.Pdf
 {
@@ -131,13 +135,19 @@ namespace Aspose.Pdf
                 case SaveFormat.Xlsx:
                     SaveAsWorkbook(strPath, format == SaveFormat.Xlsx);
                     break;
+                case SaveFormat.DocX:
+                    SaveAsWordDocument(strPath);
+                    break;
+                case SaveFormat.Doc:
+                    string strDocx = Office.TempPath(".docx");
+                    SaveAsWordDocument(strDocx);
+                    Office.Convert(strDocx, "doc:MS Word 97", null, strPath);
+                    break;
                 default:
                     string strPdf = Office.TempPath(".pdf");
                     Decrypt();
                     Save(strPdf);
-                    string strFilter = format == SaveFormat.Pptx ? "impress_pdf_import" : "writer_pdf_import";
-                    string strType = format == SaveFormat.Pptx ? "pptx" : format == SaveFormat.DocX ? "docx:MS Word 2007 XML" : "doc:MS Word 97";
-                    Office.Convert(strPdf, strType, strFilter, strPath);
+                    Office.Convert(strPdf, "pptx", "impress_pdf_import", strPath);
                     break;
             }
         }
@@ -151,16 +161,44 @@ namespace Aspose.Pdf
             for (int i = 1; i <= Pages.Count; i++)
             {
                 NPOI.SS.UserModel.ISheet sheet = wb.CreateSheet("Page" + i);
-                string[] lines = Pages[i].GetText().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] lines = GetLines(i);
                 for (int r = 0; r < lines.Length; r++)
                 {
-                    sheet.CreateRow(r).CreateCell(0).SetCellValue(lines[r].TrimEnd('\r'));
+                    sheet.CreateRow(r).CreateCell(0).SetCellValue(lines[r]);
                 }
             }
             using (FileStream fs = File.Create(strPath))
             {
                 wb.Write(fs);
             }
+        }
+
+        /// <summary>
+        /// One Word page a page, one paragraph a text line, the pages ended by page breaks.
+        /// </summary>
+        private void SaveAsWordDocument(string strPath)
+        {
+            W.Body body = new W.Body();
+            for (int i = 1; i <= Pages.Count; i++)
+            {
+                foreach (string strLine in GetLines(i))
+                {
+                    body.AppendChild(new W.Paragraph(new W.Run(new W.Text(strLine) { Space = SpaceProcessingModeValues.Preserve })));
+                }
+                if (i < Pages.Count)
+                {
+                    body.AppendChild(new W.Paragraph(new W.Run(new W.Break { Type = W.BreakValues.Page })));
+                }
+            }
+            using (WordprocessingDocument pkg = WordprocessingDocument.Create(strPath, WordprocessingDocumentType.Document))
+            {
+                pkg.AddMainDocumentPart().Document = new W.Document(body);
+            }
+        }
+
+        private string[] GetLines(int nPage)
+        {
+            return Pages[nPage].GetText().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.TrimEnd('\r')).ToArray();
         }
 
         public void OptimizeResources(OptimizationOptions options)
