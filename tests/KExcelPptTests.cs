@@ -98,7 +98,7 @@ namespace Pdfcore.Tests
             foreach (string strExt in new[] { ".xlsx", ".xls" })
             {
                 string strTarget = Path.Combine(m_strDir, "out" + strExt);
-                KTestUtil.Run(new { cmd = "excel_extract_pages", source_path = Workbook("src" + strExt), target_path = strTarget, pages = new[] { 3, 1 } }).AssertOk();
+                KTestUtil.Run(new { cmd = "excel_extract_pages", source_path = Workbook("src" + strExt), target_path = strTarget, pages = new[] { 3, 9, 1 } }).AssertOk();
                 Assert.Equal(new[] { "Third:Value of Third", "First:Value of First" }, Sheets(strTarget));
                 Assert.Equal(strExt == ".xlsx", File.ReadAllBytes(strTarget)[0] == (byte)'P');
             }
@@ -119,6 +119,9 @@ namespace Pdfcore.Tests
                     Assert.True(picture.Data.Length < File.ReadAllBytes(Path.Combine(m_strDir, "pic.jpg")).Length);
                 }
             }
+            // A source that is no workbook fails the task.
+            var d = KTestUtil.Run(new { cmd = "compress_excel", source_path = Jpeg(), target_path = Path.Combine(m_strDir, "bad.xlsx"), compress_type = 1 });
+            Assert.Equal(0, d.Final.Value<int>("result"));
         }
 
         [Fact]
@@ -158,6 +161,8 @@ namespace Pdfcore.Tests
             KTestUtil.Run(new { cmd = "compress_ppt", source_path = strSource, target_path = strTarget, compress_type = 3 }).AssertOk();
             Assert.Equal(3, SlideTexts(strTarget).Length);
             Assert.True(new FileInfo(strTarget).Length < new FileInfo(strSource).Length);
+            var d = KTestUtil.Run(new { cmd = "compress_ppt", source_path = Path.Combine(m_strDir, "none.pptx"), target_path = strTarget, compress_type = 3 });
+            Assert.Equal(0, d.Final.Value<int>("result"));
         }
 
         [Fact]

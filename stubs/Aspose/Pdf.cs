@@ -69,7 +69,7 @@ namespace Aspose.Pdf
         Right,
     }
 
-    public class Document
+    public class Document : IDisposable
     {
         internal PdfDocument m_doc;
         internal string m_strPassword;
@@ -299,6 +299,13 @@ namespace Aspose.Pdf
                 m_pigDoc = Pig.PdfDocument.Open(GetBytes(), new Pig.ParsingOptions { Password = m_strPassword ?? "" });
             }
             return m_pigDoc;
+        }
+
+        public void Dispose()
+        {
+            m_pigDoc?.Dispose();
+            m_importDoc?.Dispose();
+            m_doc.Dispose();
         }
 
         /// <summary>
@@ -759,7 +766,7 @@ namespace Aspose.Pdf.Facades
     /// <summary>
     /// Reads the file itself: it is encrypted when its trailer names an /Encrypt dictionary.
     /// </summary>
-    public class PdfFileInfo
+    public class PdfFileInfo : IDisposable
     {
         public PdfFileInfo(string strPath)
         {
@@ -773,5 +780,12 @@ namespace Aspose.Pdf.Facades
         }
 
         public bool IsEncrypted { get; private set; }
+
+        /// <summary>
+        /// Nothing stays open: the file is read whole when the facade is made.
+        /// </summary>
+        public void Dispose()
+        {
+        }
     }
 }

@@ -315,7 +315,7 @@ namespace Aspose.Slides
         }
     }
 
-    public class Presentation
+    public class Presentation : IDisposable
     {
         private MemoryStream m_stream;
         private PresentationDocument m_pkg;
@@ -380,6 +380,12 @@ namespace Aspose.Slides
             string strPptx = Office.TempPath(".pptx");
             File.WriteAllBytes(strPptx, m_stream.ToArray());
             Office.Convert(strPptx, format == Export.SaveFormat.Pdf ? "pdf" : "ppt", null, strPath);
+        }
+
+        public void Dispose()
+        {
+            m_pkg.Dispose();
+            m_stream.Dispose();
         }
     }
 }

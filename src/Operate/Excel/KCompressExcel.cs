@@ -56,8 +56,8 @@ namespace Pdfcore.Src.Operate.Excel
                 EncoderParameter myEncoderParameter = new EncoderParameter(myEncoder, quality);
                 EncoderParameters myEncoderParameters = new EncoderParameters(1);
                 myEncoderParameters.Param[0] = myEncoderParameter;
-                // Set before any work is done, so an exception after this point still returns true
-                // with strError filled, and the workbook is not saved.
+                // Set before any work is done; an exception after this point clears it, and the
+                // workbook is not saved.
                 bok = true;
                 Workbook wb = new Workbook(compress_input.source_path);
 
@@ -131,6 +131,7 @@ namespace Pdfcore.Src.Operate.Excel
             catch (Exception e)
             {
                 strError = e.Message;
+                bok = false;
             }
 
             return bok;

@@ -32,8 +32,8 @@ namespace Pdfcore.Src.Operate.Excel
             CheckAbort();
 
             Workbook wb = new Workbook(extract_input.source_path);
-            // The default sheet of a new workbook is cleared so that output index i lines up with
-            // the i-th requested sheet.
+            // The default sheet of a new workbook is cleared so that the output holds only the
+            // requested sheets.
             Workbook extract_wb = new Workbook();
             extract_wb.Worksheets.Clear();
 
@@ -43,11 +43,11 @@ namespace Pdfcore.Src.Operate.Excel
                 {
                     // Requested numbers are 1-based, while Worksheets is 0-based.
                     Worksheet page = wb.Worksheets[extract_input.pages[i] - 1];
-                    // Insert at i assumes every earlier request succeeded. After a failed request
-                    // the indexes shift for the sheets that follow.
-                    extract_wb.Worksheets.Insert(i, page.Type);
-                    extract_wb.Worksheets[i].Copy(page);
-                    extract_wb.Worksheets[i].Name = page.Name;
+                    // Appended after the sheets already copied, so a failed request leaves no gap.
+                    int nIndex = extract_wb.Worksheets.Count;
+                    extract_wb.Worksheets.Insert(nIndex, page.Type);
+                    extract_wb.Worksheets[nIndex].Copy(page);
+                    extract_wb.Worksheets[nIndex].Name = page.Name;
                     bok = true;
                 }
                 catch (System.Exception ex)

@@ -30,6 +30,7 @@ namespace Pdfcore.Src.Operate.PPT
 
             UpdateProgress(0, "");
             CheckAbort();
+            Presentation src = null;
             try
             {
                 // compress_type maps to JPEG quality: 1 gives 75, 3 gives 25, and any other value,
@@ -49,7 +50,7 @@ namespace Pdfcore.Src.Operate.PPT
                 bResult = true;
 
                 // 打开源Presentation文档  
-                Presentation src = new Presentation(input.source_path);
+                src = new Presentation(input.source_path);
 
 
                 int nExecuteCount = 0;
@@ -191,9 +192,12 @@ namespace Pdfcore.Src.Operate.PPT
             }
             catch (Exception exp)
             {
-                // Errors are reported only through the message; bResult stays true, so the return
-                // value alone does not show failure.
                 strError = exp.Message;
+                bResult = false;
+            }
+            finally
+            {
+                src?.Dispose();
             }
             return bResult;
         }

@@ -42,6 +42,7 @@ namespace Pdfcore.Src.Operate.PPT
                     GC.Collect();
                     GC.WaitForPendingFinalizers();
                 }
+                src.Dispose();
                 // Merging takes progress up to 90 percent; the last 10 is left for saving, e.g. 3
                 // files report 30, 60 and 90.
                 UpdateProgress((i + 1) * 90 / n, "");
@@ -52,6 +53,7 @@ namespace Pdfcore.Src.Operate.PPT
             // The output is always Pptx, whatever the target path's extension.
             Aspose.Slides.Export.SaveFormat format = Aspose.Slides.Export.SaveFormat.Pptx;
             dst.Save(merge.target_path, format);
+            dst.Dispose();
 
             UpdateProgress(100, "");
             return true;

@@ -102,6 +102,7 @@ namespace Pdfcore.Src.Operate.Pdf
                 
                 UpdateProgress(100, "");
             }
+            doc.Dispose();
 
             return bResult;
         }
@@ -122,8 +123,8 @@ namespace Pdfcore.Src.Operate.Pdf
                         w = h;
                         h = t;
                     }
-                    var i = new System.Drawing.Bitmap(image, w, h);
-                    i.Save(input.target_path, System.Drawing.Imaging.ImageFormat.Png);
+                    using (var i = new System.Drawing.Bitmap(image, w, h))
+                        i.Save(input.target_path, System.Drawing.Imaging.ImageFormat.Png);
                 }else
                 {
                     image.Save(input.target_path, System.Drawing.Imaging.ImageFormat.Png);
@@ -192,8 +193,7 @@ namespace Pdfcore.Src.Operate.Pdf
             System.Drawing.Image image = null;
             try
             {
-                // Loaded only to check that the image is readable and to read its pixel size; this
-                // Image object is never disposed.
+                // Loaded only to check that the image is readable and to read its pixel size.
                 image = System.Drawing.Image.FromFile(input.image_watermark_path);
             }
             catch
@@ -207,6 +207,7 @@ namespace Pdfcore.Src.Operate.Pdf
             // width.
             stamp.Height = image.Height;
             stamp.Width = image.Width;
+            image.Dispose();
             return stamp;
         }
         protected TextStamp CreateTextStamp(KPdfAddWaterMarkInput input)

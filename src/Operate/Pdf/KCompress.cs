@@ -39,8 +39,8 @@ namespace Pdfcore.Src.Operate.Pdf
             Directory.CreateDirectory(tempFolder);
             try
             {
+                using (var doc = new Document(param.source_path, param.password))
                 {
-                    var doc = new Document(param.source_path, param.password);
                     for (int i = 1; i <= doc.Pages.Count; ++i)
                     {
                         // Pages are 1-based in Aspose.Pdf, so the files are named 1.pdf to N.pdf
@@ -81,6 +81,7 @@ namespace Pdfcore.Src.Operate.Pdf
                 // Pages are appended in list order, which must follow the original page order.
                 var src = new Document(filePath);
                 doc.Pages.Add(src.Pages);
+                src.Dispose();
                 GC.Collect();
                 GC.WaitForPendingFinalizers();
             }
@@ -148,6 +149,7 @@ namespace Pdfcore.Src.Operate.Pdf
             // only the resources that page uses.
             doc.Pages.Add(page);
             doc.Save(filePath);
+            doc.Dispose();
 
             doc = new Document(filePath);
                 var optimizationOptions = new OptimizationOptions();
@@ -168,6 +170,7 @@ namespace Pdfcore.Src.Operate.Pdf
                 optimizationOptions.ImageCompressionOptions.MaxResolution = GetImageSizeByType(compressType);
                 doc.OptimizeResources(optimizationOptions);
                 doc.Save(filePath);
+                doc.Dispose();
         }
         /// <summary>
         /// Unknown compress types fall back to quality 100, i.e. no reduction in quality.

@@ -55,9 +55,10 @@ namespace Pdfcore.Src.Operate.Pdf
                         string strImageName = string.Format("page{0:G}_{1:G}.jpg", pageno, imgno);
                         string imgPath = Path.Combine(extract_input.target_dir, strImageName);
                         Aspose.Pdf.XImage ximg = imageCollection[imgno];
-                        FileStream fs = new FileStream(imgPath, FileMode.Create);
-                        ximg.Save(fs, System.Drawing.Imaging.ImageFormat.Jpeg);
-                        fs.Close();
+                        using (FileStream fs = new FileStream(imgPath, FileMode.Create))
+                        {
+                            ximg.Save(fs, System.Drawing.Imaging.ImageFormat.Jpeg);
+                        }
 
                         bok = true;
                     }
@@ -89,9 +90,12 @@ namespace Pdfcore.Src.Operate.Pdf
         {
             try
             {
-                Image img = Image.FromFile(strImagePath);
-                img.RotateFlip(RotateFlipType.Rotate180FlipX);
-                img.Save(strImagePath);
+                // Read from a copy in memory, so the file is not held open while it is replaced.
+                using (Image img = Image.FromStream(new MemoryStream(File.ReadAllBytes(strImagePath))))
+                {
+                    img.RotateFlip(RotateFlipType.Rotate180FlipX);
+                    img.Save(strImagePath);
+                }
             }
             catch (Exception e)
             {

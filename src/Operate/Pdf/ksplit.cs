@@ -28,34 +28,38 @@ namespace Pdfcore.Src.Operate.Pdf
             CheckAbort();
 
             bool bok = false;
-            Aspose.Pdf.Document doc = new Aspose.Pdf.Document(split_input.source_path, split_input.password);
-            for (int i = 0; i < split_input.pages.Count; i++)
+            using (Aspose.Pdf.Document doc = new Aspose.Pdf.Document(split_input.source_path, split_input.password))
             {
-                int pageno = split_input.pages[i];
-                try
+                for (int i = 0; i < split_input.pages.Count; i++)
                 {
-                    // The name depends only on the page number, so a duplicate page number
-                    // overwrites the earlier file.
-                    string filename = string.Format("page{0:G}.pdf", pageno);
-                    string target_path = System.IO.Path.Combine(split_input.target_dir, filename);
-                    Aspose.Pdf.Page page = doc.Pages[pageno];
-                    Aspose.Pdf.Document split_doc = new Aspose.Pdf.Document();
-                    split_doc.Pages.Add(page);
-                    split_doc.Save(target_path);
+                    int pageno = split_input.pages[i];
+                    try
+                    {
+                        // The name depends only on the page number, so a duplicate page number
+                        // overwrites the earlier file.
+                        string filename = string.Format("page{0:G}.pdf", pageno);
+                        string target_path = System.IO.Path.Combine(split_input.target_dir, filename);
+                        Aspose.Pdf.Page page = doc.Pages[pageno];
+                        using (Aspose.Pdf.Document split_doc = new Aspose.Pdf.Document())
+                        {
+                            split_doc.Pages.Add(page);
+                            split_doc.Save(target_path);
+                        }
 
-                    bok = true;
-                }
-                catch (System.Exception ex)
-                {
-                    // A failing page is skipped. The result is true if any page was written, and
-                    // strError holds the last error.
-                    strError = ex.Message;
-                }
+                        bok = true;
+                    }
+                    catch (System.Exception ex)
+                    {
+                        // A failing page is skipped. The result is true if any page was written, and
+                        // strError holds the last error.
+                        strError = ex.Message;
+                    }
 
-                // Example: the 3rd of 4 pages reports 75.
-                int nPercent = (int)(((i + 1) * 100.0f) / split_input.pages.Count);
-                UpdateProgress(nPercent);
-                CheckAbort();
+                    // Example: the 3rd of 4 pages reports 75.
+                    int nPercent = (int)(((i + 1) * 100.0f) / split_input.pages.Count);
+                    UpdateProgress(nPercent);
+                    CheckAbort();
+                }
             }
 
             return bok;
