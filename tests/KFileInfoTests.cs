@@ -54,6 +54,15 @@ namespace Pdfcore.Tests
             Assert.Equal(0, Info(strOnceRepeated, nCheck: 1).Value<int>("is_image_pdf"));
             Assert.Equal(1, Info(strUnreadable, nCheck: 1).Value<int>("is_unreadable_pdf"));
             Assert.Equal(-1, Info(strText).Value<int>("is_image_pdf"));
+
+            // Each file of a request reports its own flags and error.
+            string strBroken = Path.Combine(m_strDir, "broken.pdf");
+            File.WriteAllText(strBroken, "no pdf");
+            var d = KTestUtil.Run(new { cmd = "get_files_info", check_img_pdf = 1, files = new[] { new { path = strBroken }, new { path = strPicture }, new { path = strPng } } });
+            Assert.NotNull(d.m_results[1]["error"]);
+            Assert.Null(d.m_results[3]["error"]);
+            Assert.Equal(1, d.m_results[3].Value<int>("is_image_pdf"));
+            Assert.Equal(-1, d.m_results[5].Value<int>("is_image_pdf"));
         }
 
         [Fact]
@@ -73,6 +82,9 @@ namespace Pdfcore.Tests
 
             var d = KTestUtil.Run(new { cmd = "scan_image_pdf", dir_path = strScan + "x", output_path = strOut });
             Assert.Equal("file not exist.", d.Final.Value<string>("error"));
+            // A list that can't be written fails the task.
+            d = KTestUtil.Run(new { cmd = "scan_image_pdf", dir_path = strScan, output_path = Path.Combine(m_strDir, "missing", "list") });
+            Assert.Equal(0, d.Final.Value<int>("result"));
         }
     }
 }

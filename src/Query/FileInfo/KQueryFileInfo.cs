@@ -69,6 +69,10 @@ namespace Pdfcore.Src.Query.FileInfo
             int nCanCad = -1;
 
             KOutputFileInfo output = new KOutputFileInfo();
+            // Cleared for each file, so no file reports the flags or error of the one before.
+            m_strErrorInfo = "";
+            m_nImagePdf = -1;
+            m_nUnReadablePdf = -1;
 
             // A file that cannot be written is copied to a temp folder and checked there; reported
             // paths then name the copy. An empty return keeps the original path.
@@ -172,11 +176,13 @@ namespace Pdfcore.Src.Query.FileInfo
 
                 if (strExt == ".pdf")
                 {
-                    Aspose.Pdf.Facades.PdfFileInfo info = new Aspose.Pdf.Facades.PdfFileInfo(strFile);
-                    if (info.IsEncrypted)
-                        bEncrypt = 1;
-                    else
-                        bEncrypt = 0;
+                    using (Aspose.Pdf.Facades.PdfFileInfo info = new Aspose.Pdf.Facades.PdfFileInfo(strFile))
+                    {
+                        if (info.IsEncrypted)
+                            bEncrypt = 1;
+                        else
+                            bEncrypt = 0;
+                    }
                 }
                 else if (strExt == ".doc" || strExt == ".docx")
                 {
@@ -230,16 +236,17 @@ namespace Pdfcore.Src.Query.FileInfo
 
                 if (strExt == ".pdf")
                 {
-                    Aspose.Pdf.Document doc = new Aspose.Pdf.Document(strFile, strPassword);
-
-                    if (!doc.IsEncrypted)
-                        bCorrect = -1;
-                    else if (doc.IsEncrypted && (strPassword == "" || strPassword == null))
-                        bCorrect = 0;
-                    else
+                    using (Aspose.Pdf.Document doc = new Aspose.Pdf.Document(strFile, strPassword))
                     {
-                        doc.Decrypt();
-                        bCorrect = 1;
+                        if (!doc.IsEncrypted)
+                            bCorrect = -1;
+                        else if (doc.IsEncrypted && (strPassword == "" || strPassword == null))
+                            bCorrect = 0;
+                        else
+                        {
+                            doc.Decrypt();
+                            bCorrect = 1;
+                        }
                     }
                 }
             }
@@ -325,13 +332,14 @@ namespace Pdfcore.Src.Query.FileInfo
                 throw new Exception("file not exist.");
             }
 
-            Aspose.Pdf.Document doc = new Aspose.Pdf.Document(strFile, strPassword);
-            return doc.Pages.Count;
+            using (Aspose.Pdf.Document doc = new Aspose.Pdf.Document(strFile, strPassword))
+            {
+                return doc.Pages.Count;
+            }
         }
 
         /// <summary>
-        /// A parse failure is logged and returns 0, not -1, so the caller cannot tell it from an
-        /// empty document.
+        /// A parse failure is logged and returns -1.
         /// </summary>
         protected int ReadWordPage(string strFile)
         {
@@ -349,6 +357,7 @@ namespace Pdfcore.Src.Query.FileInfo
             }
             catch (Exception e)
             {
+                nPage = -1;
                 KLog.WriteLog("ReadFilePage word fail, exception:" + e.Message);
             }
 
@@ -367,11 +376,14 @@ namespace Pdfcore.Src.Query.FileInfo
 
             try
             {
-                Aspose.Slides.Presentation pres = new Aspose.Slides.Presentation(strFile);
-                nPage = pres.Slides.Count;
+                using (Aspose.Slides.Presentation pres = new Aspose.Slides.Presentation(strFile))
+                {
+                    nPage = pres.Slides.Count;
+                }
             }
             catch (Exception e)
             {
+                nPage = -1;
                 KLog.WriteLog("ReadFilePage ppt fail, exception:" + e.Message);
             }
 
@@ -398,6 +410,7 @@ namespace Pdfcore.Src.Query.FileInfo
             }
             catch (Exception e)
             {
+                nPage = -1;
                 KLog.WriteLog("ReadFilePage excel fail, exception:" + e.Message);
             }
 
@@ -459,6 +472,7 @@ namespace Pdfcore.Src.Query.FileInfo
                     if (nCount >= nMaxCheckPage)
                         break;
                 }
+                doc.Dispose();
 
                 // If no page yielded text, nCount is 0 and the ratio is NaN or infinite; for
                 // example 0/0 is NaN, which fails >= 0.5, so the result is 0.

@@ -98,8 +98,10 @@ namespace Pdfcore.Src.Query.Page
 
             // A wrong or missing password on an encrypted PDF throws here, which ProcessSingleFile
             // reports as a failure.
-            Document doc = new Document(strFile, strPassword);
-            return doc.Pages.Count;
+            using (Document doc = new Document(strFile, strPassword))
+            {
+                return doc.Pages.Count;
+            }
         }
 
         protected int ReadWordPage(string file)

@@ -38,6 +38,7 @@ namespace Pdfcore.Src.Query.ScanImagePdf
             DirectoryInfo folder = new DirectoryInfo(input.dir_path);
             // Top-level files only; subfolders are not scanned.
             System.IO.FileInfo[] files = folder.GetFiles();
+            bool bok = true;
 
             foreach (System.IO.FileInfo file in files)
             {
@@ -68,15 +69,17 @@ namespace Pdfcore.Src.Query.ScanImagePdf
                         }
 
                     }
-                    catch (Exception)
+                    catch (Exception e)
                     {
-                    // A failure for one file is logged and skipped; the loop continues and the
-                    // task still reports success.
+                    // A failure for one file is logged and skipped; the loop continues, and the
+                    // task reports failure with the last error.
                     Console.WriteLine("write log error");
+                    strError = e.Message;
+                    bok = false;
                 }
             }
 
-            return true;
+            return bok;
         }
     }
 }
