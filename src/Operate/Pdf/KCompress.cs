@@ -130,7 +130,6 @@ namespace Pdfcore.Src.Operate.Pdf
             optimizationOptions.UnembedFonts = true;
             doc.OptimizeResources(optimizationOptions);
             doc.Save(targetPath);
-            doc.Save(targetPath);
         }
 
         protected string GetTempFolder(string sourcePath)
