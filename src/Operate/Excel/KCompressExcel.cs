@@ -70,41 +70,41 @@ namespace Pdfcore.Src.Operate.Excel
                     {
                         if (picture.ImageType == Aspose.Cells.Drawing.ImageType.Jpeg)
                         {
-                            MemoryStream m = new MemoryStream(picture.Data);
-                            Image imgPhoto = Image.FromStream(m);
-                            MemoryStream m2 = new MemoryStream();
-                            imgPhoto.Save(m2, jpgEncoder, myEncoderParameters);
+                            MemoryStream msSource = new MemoryStream(picture.Data);
+                            Image imgPhoto = Image.FromStream(msSource);
+                            MemoryStream msCompressed = new MemoryStream();
+                            imgPhoto.Save(msCompressed, jpgEncoder, myEncoderParameters);
                             // The re-encoded bytes replace the picture only when they are strictly
                             // smaller, so a picture never grows.
-                            if (picture.Data.Length > m2.Length)
-                                picture.Data = m2.ToArray();
+                            if (picture.Data.Length > msCompressed.Length)
+                                picture.Data = msCompressed.ToArray();
                             imgPhoto.Dispose();
-                            m.Dispose();
-                            m2.Dispose();
+                            msSource.Dispose();
+                            msCompressed.Dispose();
                         }
                         else if (picture.ImageType == Aspose.Cells.Drawing.ImageType.Png)
                         {
-                            MemoryStream m = new MemoryStream(picture.Data);
-                            Image imgPhoto = Image.FromStream(m);
-                            MemoryStream m2 = new MemoryStream();
-                            imgPhoto.Save(m2, pngEncoder, myEncoderParameters);
-                            if (picture.Data.Length > m2.Length)
-                                picture.Data = m2.ToArray();
+                            MemoryStream msSource = new MemoryStream(picture.Data);
+                            Image imgPhoto = Image.FromStream(msSource);
+                            MemoryStream msCompressed = new MemoryStream();
+                            imgPhoto.Save(msCompressed, pngEncoder, myEncoderParameters);
+                            if (picture.Data.Length > msCompressed.Length)
+                                picture.Data = msCompressed.ToArray();
                             imgPhoto.Dispose();
-                            m.Dispose();
-                            m2.Dispose();
+                            msSource.Dispose();
+                            msCompressed.Dispose();
                         }
                         else if (picture.ImageType == Aspose.Cells.Drawing.ImageType.Dib)
                         {
-                            MemoryStream m = new MemoryStream(picture.Data);
-                            Image imgPhoto = Image.FromStream(m);
-                            MemoryStream m2 = new MemoryStream();
-                            imgPhoto.Save(m2, bmpEncoder, myEncoderParameters);
-                            if (picture.Data.Length > m2.Length)
-                                picture.Data = m2.ToArray();
+                            MemoryStream msSource = new MemoryStream(picture.Data);
+                            Image imgPhoto = Image.FromStream(msSource);
+                            MemoryStream msCompressed = new MemoryStream();
+                            imgPhoto.Save(msCompressed, bmpEncoder, myEncoderParameters);
+                            if (picture.Data.Length > msCompressed.Length)
+                                picture.Data = msCompressed.ToArray();
                             imgPhoto.Dispose();
-                            m.Dispose();
-                            m2.Dispose();
+                            msSource.Dispose();
+                            msCompressed.Dispose();
                         }
                     }
                     // Progress counts worksheets, not pictures. Example: sheet 2 of 4 gives 50. A

@@ -67,14 +67,14 @@ namespace Pdfcore.Src.Operate.PPT
                     // JPEG bytes are strictly smaller.
                     img.Save(ms, imageCodec, encoderParams);
 
-                    Image i1 = Image.FromStream(ms);
+                    Image imgCompressed = Image.FromStream(ms);
 
                     // 如果压缩后的图片副本的大小小于原图片则替换原图片  
                     if (image.BinaryData.Length > ms.Length)
-                        image.ReplaceImage(i1);
+                        image.ReplaceImage(imgCompressed);
 
                     img.Dispose();
-                    i1.Dispose();
+                    imgCompressed.Dispose();
                     ms.Dispose();
 
                     // nCount is at least 1 here because this loop only runs when there is an
@@ -96,14 +96,14 @@ namespace Pdfcore.Src.Operate.PPT
                         Image imgBack = backImg.SystemImage;
                         MemoryStream ms = new MemoryStream();
                         imgBack.Save(ms, imageCodec, encoderParams);
-                        Image i1 = Image.FromStream(ms);
+                        Image imgCompressed = Image.FromStream(ms);
 
                         // 如果压缩后的图片副本的大小小于原图片则替换原图片  
                         if (backImg.BinaryData.Length > ms.Length)
-                            backImg.ReplaceImage(i1);
+                            backImg.ReplaceImage(imgCompressed);
 
                         imgBack.Dispose();
-                        i1.Dispose();
+                        imgCompressed.Dispose();
                         ms.Dispose();
                     }
                     else if (itemSlide.LayoutSlide.Background.FillFormat.FillType == FillType.Picture)
@@ -112,14 +112,14 @@ namespace Pdfcore.Src.Operate.PPT
                         Image imgBack = backImg.SystemImage;
                         MemoryStream ms = new MemoryStream();
                         imgBack.Save(ms, imageCodec, encoderParams);
-                        Image i1 = Image.FromStream(ms);
+                        Image imgCompressed = Image.FromStream(ms);
 
                         // 如果压缩后的图片副本的大小小于原图片则替换原图片  
                         if (backImg.BinaryData.Length > ms.Length)
-                            backImg.ReplaceImage(i1);
+                            backImg.ReplaceImage(imgCompressed);
 
                         imgBack.Dispose();
-                        i1.Dispose();
+                        imgCompressed.Dispose();
                         ms.Dispose();
                     }
 
@@ -136,14 +136,14 @@ namespace Pdfcore.Src.Operate.PPT
                                 Image imgBack = itemImg.SystemImage;
                                 MemoryStream ms = new MemoryStream();
                                 imgBack.Save(ms, imageCodec, encoderParams);
-                                Image i1 = Image.FromStream(ms);
+                                Image imgCompressed = Image.FromStream(ms);
 
                                 // 如果压缩后的图片副本的大小小于原图片则替换原图片  
                                 if (itemImg.BinaryData.Length > ms.Length)
-                                    itemImg.ReplaceImage(i1);
+                                    itemImg.ReplaceImage(imgCompressed);
 
                                 imgBack.Dispose();
-                                i1.Dispose();
+                                imgCompressed.Dispose();
                                 ms.Dispose();
                             }
                         }
@@ -156,14 +156,14 @@ namespace Pdfcore.Src.Operate.PPT
                                 Image imgBack = itemImg.SystemImage;
                                 MemoryStream ms = new MemoryStream();
                                 imgBack.Save(ms, imageCodec, encoderParams);
-                                Image i1 = Image.FromStream(ms);
+                                Image imgCompressed = Image.FromStream(ms);
 
                                 // 如果压缩后的图片副本的大小小于原图片则替换原图片  
                                 if (itemImg.BinaryData.Length > ms.Length)
-                                    itemImg.ReplaceImage(i1);
+                                    itemImg.ReplaceImage(imgCompressed);
 
                                 imgBack.Dispose();
-                                i1.Dispose();
+                                imgCompressed.Dispose();
                                 ms.Dispose();
                             }
                         }

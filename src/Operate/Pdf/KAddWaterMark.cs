@@ -68,12 +68,12 @@ namespace Pdfcore.Src.Operate.Pdf
                         // pages share a width.
                         double w = stamp.Width;
                         stamp.Width = page.PageInfo.Width * (input.size_scale / 100.0);
-                        stamp.Height = stamp.Height * ((double)stamp.Width / w);
+                        stamp.Height = stamp.Height * (stamp.Width / w);
                     }
 
                     if (input.multi_line > 0)
                     {
-                        AddMutilLine(input, stamp, page);
+                        AddMultiLine(input, stamp, page);
                     }else
                     {
                         page.AddStamp(stamp);
@@ -123,8 +123,8 @@ namespace Pdfcore.Src.Operate.Pdf
                         w = h;
                         h = t;
                     }
-                    using (var i = new System.Drawing.Bitmap(image, w, h))
-                        i.Save(input.target_path, System.Drawing.Imaging.ImageFormat.Png);
+                    using (var scaled = new System.Drawing.Bitmap(image, w, h))
+                        scaled.Save(input.target_path, System.Drawing.Imaging.ImageFormat.Png);
                 }else
                 {
                     image.Save(input.target_path, System.Drawing.Imaging.ImageFormat.Png);
@@ -168,11 +168,11 @@ namespace Pdfcore.Src.Operate.Pdf
 
             SetRotation(stamp, input);
 
-            stamp.Background = input.is_background > 0 ? true : false;
+            stamp.Background = input.is_background > 0;
             return stamp;
         }
 
-        protected void AddMutilLine(KPdfAddWaterMarkInput input, Stamp stamp, Page page)
+        protected void AddMultiLine(KPdfAddWaterMarkInput input, Stamp stamp, Page page)
         {
             // Multi-line mode stamps the same object at each of the 9 grid positions, ignoring the
             // requested alignment.
@@ -262,7 +262,7 @@ namespace Pdfcore.Src.Operate.Pdf
 
         protected void SetStampPosition(Stamp stamp, KPdfAddWaterMarkInput input)
         {
-            // In multi-line mode alignment is set per grid position by AddMutilLine, so the input
+            // In multi-line mode alignment is set per grid position by AddMultiLine, so the input
             // alignment is ignored.
             if (input.multi_line > 0)
                 return;
