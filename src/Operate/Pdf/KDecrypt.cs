@@ -25,7 +25,6 @@ namespace Pdfcore.Src.Operate.Pdf
             UpdateProgress(0, "");
             CheckAbort();
 
-            bool bResult = false;
             // The password opens the source, so a wrong password throws here; no exception is
             // caught, so errors reach the caller.
             Document doc = new Document(input.source_path, input.password);
@@ -37,8 +36,7 @@ namespace Pdfcore.Src.Operate.Pdf
             CheckAbort();
             doc.Save(input.target_path);
             UpdateProgress(100, "");
-            bResult = true;
-            return bResult;
+            return true;
         }
     }
 }

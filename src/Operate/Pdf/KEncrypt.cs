@@ -23,7 +23,6 @@ namespace Pdfcore.Src.Operate.Pdf
             UpdateProgress(0, "");
             CheckAbort();
 
-            bool bResult = false;
             Document doc = new Document(input.source_path, input.password);
             UpdateProgress(30, "");
             CheckAbort();
@@ -34,8 +33,7 @@ namespace Pdfcore.Src.Operate.Pdf
             CheckAbort();
             doc.Save(input.target_path);
             UpdateProgress(100, "");
-            bResult = true;
-            return bResult;
+            return true;
         }
     }
 }

@@ -72,8 +72,8 @@ namespace Pdfcore.Src.Operate.Pdf
                     // Progress is the fraction of images done on this page plus the pages already
                     // finished. Example: 3 pages, i = 1, image 2 of 4 gives (0.5 + 1) * 100 / 3 =
                     // 50.
-                    float ftemp = (float)((float)imgno / (float)imageCollection.Count);
-                    int nPercent = (int)((ftemp + i) * 100.0f / extract_input.pages.Count);
+                    float fImageDone = (float)imgno / imageCollection.Count;
+                    int nPercent = (int)((fImageDone + i) * 100.0f / extract_input.pages.Count);
                     UpdateProgress(nPercent);
                     CheckAbort();
                 }

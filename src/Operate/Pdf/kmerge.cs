@@ -48,11 +48,11 @@ namespace Pdfcore.Src.Operate.Pdf
                             int pageno = j + 1;
                             Page srcPage = srcDoc.Pages[pageno];
                             mergeDoc.Pages.Add(srcPage);
-                            float ftemp = (float)((float)pageno / (float)nPageCount);
+                            float fPageDone = (float)pageno / nPageCount;
                             // Merging spans 0 to 80 percent, weighted equally per file regardless of
                             // page count. Example: 2 files, file i = 1, page 5 of 10 gives (0.5 + 1) *
                             // 80 / 2 = 60.
-                            int progress = (int)(((ftemp + i) * 80.0f) / merge_input.files.Count);
+                            int progress = (int)(((fPageDone + i) * 80.0f) / merge_input.files.Count);
                             UpdateProgress(progress);
                             CheckAbort();
                         }

@@ -74,8 +74,7 @@ namespace Pdfcore.Src.Operate.Word
             // no blank line is left where the break was.
             if(paragraph.ChildNodes.Count == 0)
             {
-                var p = paragraph.ParentNode;
-                p.RemoveChild(paragraph);
+                paragraph.ParentNode.RemoveChild(paragraph);
             }
         }
     }

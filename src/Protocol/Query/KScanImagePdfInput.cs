@@ -23,15 +23,13 @@ namespace Pdfcore.Src.Protocol.Query
             {
                 KScanImagePdfInput input = new KScanImagePdfInput();
 
-                JObject j = json;
-
                 // A missing or unknown cmd throws and makes Parse return null.
-                input.cmd = (KCommandType)Enum.Parse(typeof(KCommandType), j.Value<string>("cmd"));
+                input.cmd = (KCommandType)Enum.Parse(typeof(KCommandType), json.Value<string>("cmd"));
                 // Missing keys become null without throwing; the caller's Directory.Exists returns
                 // false for a null path.
-                input.dir_path = j.Value<string>("dir_path");
-                input.output_path = j.Value<string>("output_path");
-                input.password = j.Value<string>("password");
+                input.dir_path = json.Value<string>("dir_path");
+                input.output_path = json.Value<string>("output_path");
+                input.password = json.Value<string>("password");
 
                 return input;
             }

@@ -100,7 +100,7 @@ namespace Pdfcore.Src.Query.FileInfo
 
                 KLog.WriteLog("page count:" + nPages + " file:" + file.path);
 
-                string strJSONIn = ((object)json).ToString();
+                string strJSONIn = json.ToString();
                 IntPtr pStrJSONOut = IntPtr.Zero;
 
                 // The whole request JSON goes to the native call unchanged, and no callback is
@@ -168,7 +168,7 @@ namespace Pdfcore.Src.Query.FileInfo
         /// </summary>
         protected int IsFileEncrypted(string strFile)
         {
-            int bEncrypt = -1;
+            int nEncrypt = -1;
 
             try
             {
@@ -179,47 +179,47 @@ namespace Pdfcore.Src.Query.FileInfo
                     using (Aspose.Pdf.Facades.PdfFileInfo info = new Aspose.Pdf.Facades.PdfFileInfo(strFile))
                     {
                         if (info.IsEncrypted)
-                            bEncrypt = 1;
+                            nEncrypt = 1;
                         else
-                            bEncrypt = 0;
+                            nEncrypt = 0;
                     }
                 }
                 else if (strExt == ".doc" || strExt == ".docx")
                 {
                     Aspose.Words.FileFormatInfo info = Aspose.Words.FileFormatUtil.DetectFileFormat(strFile);
                     if (info.IsEncrypted)
-                        bEncrypt = 1;
+                        nEncrypt = 1;
                     else
-                        bEncrypt = 0;
+                        nEncrypt = 0;
                 }
                 else if (strExt == ".ppt" || strExt == ".pptx")
                 {
                     IPresentationInfo info = PresentationFactory.Instance.GetPresentationInfo(strFile);
                     if (info.IsEncrypted)
-                        bEncrypt = 1;
+                        nEncrypt = 1;
                     else
-                        bEncrypt = 0;
+                        nEncrypt = 0;
                 }
                 else if (strExt == ".xls" || strExt == ".xlsx")
                 {
 
                     Aspose.Cells.FileFormatInfo info = Aspose.Cells.FileFormatUtil.DetectFileFormat(strFile);
                     if (info.IsEncrypted)
-                        bEncrypt = 1;
+                        nEncrypt = 1;
                     else
-                        bEncrypt = 0;
+                        nEncrypt = 0;
                 }
             }
             catch (Exception e)
             {
-                bEncrypt = -1;
+                nEncrypt = -1;
                 KLog.WriteLog("ReadFilePage fail, path:" + strFile);
                 KLog.WriteLog("ReadFilePage fail, exception:" + e.Message);
 
                 m_strErrorInfo = e.Message;
             }
 
-            return bEncrypt;
+            return nEncrypt;
         }
 
         /// <summary>
@@ -228,7 +228,7 @@ namespace Pdfcore.Src.Query.FileInfo
         /// </summary>
         protected int IsPwdCorrect(string strFile, string strPassword)
         {
-            int bCorrect = -1;
+            int nCorrect = -1;
 
             try
             {
@@ -239,13 +239,13 @@ namespace Pdfcore.Src.Query.FileInfo
                     using (Aspose.Pdf.Document doc = new Aspose.Pdf.Document(strFile, strPassword))
                     {
                         if (!doc.IsEncrypted)
-                            bCorrect = -1;
+                            nCorrect = -1;
                         else if (doc.IsEncrypted && (strPassword == "" || strPassword == null))
-                            bCorrect = 0;
+                            nCorrect = 0;
                         else
                         {
                             doc.Decrypt();
-                            bCorrect = 1;
+                            nCorrect = 1;
                         }
                     }
                 }
@@ -254,14 +254,14 @@ namespace Pdfcore.Src.Query.FileInfo
             {
                 // A wrong password shows up as an exception when the document is opened, so any
                 // failure counts as incorrect.
-                bCorrect = 0;
+                nCorrect = 0;
                 KLog.WriteLog("ReadFilePage fail, path:" + strFile);
                 KLog.WriteLog("ReadFilePage fail, exception:" + e.Message );
 
                 m_strErrorInfo = e.Message;
             }
 
-            return bCorrect;
+            return nCorrect;
         }
 
         /// <summary>
@@ -540,8 +540,8 @@ namespace Pdfcore.Src.Query.FileInfo
 
             // An empty string gives 0/0 = NaN, which fails > 0.4, so empty text counts as
             // readable.
-            double nPercent = nUnknownCount * 1.0 / strText.Length;
-            if (nPercent > 0.4)
+            double dPercent = nUnknownCount * 1.0 / strText.Length;
+            if (dPercent > 0.4)
             {
                 return true;
             }
@@ -570,11 +570,7 @@ namespace Pdfcore.Src.Query.FileInfo
             // Ten characters or fewer counts as having no real text layer, as on a scanned page.
             if (strPageText.Length > 10)
             {
-                bool nFindSimilar = CalcSimilar(strPageText, dic);
-                if (nFindSimilar)
-                    return true;
-                else
-                    return false;
+                return CalcSimilar(strPageText, dic);
             }
             else
             {
